@@ -1,24 +1,23 @@
 using System;
 using System.Windows;
 using System.Collections.Generic;
-using Oblatix.ManicTime.Client.Plugins;
-using Oblatix.ManicTime.Plugins.Folders;
-using Oblatix.ManicTime.Plugins.Groups;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.ManicTimeGrammar;
-using Oblatix.ManicTime.Common.Servers.Repositories;
-using Oblatix.ManicTime.Shared.Time;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Plugins.Folders;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.ManicTimeGrammar;
+using Finkit.ManicTime.Shared.DayStartShifting;
 using ManicTime.Api;
 using ManicTime.Office365Calendar;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
     /// <summary>
-    /// Builds one timeline activity per Office 365 calendar item returned for the requested range,
-    /// each in its own group.
+    /// Builds the timeline's activities from its calendar items, day by day over the requested
+    /// range, grouped as the importer groups them.
     /// </summary>
     public class ExchangeCalendarActivityFetcher: IActivityFetcher
     {
@@ -38,33 +37,21 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         /// <summary>
         /// Lazy iterator: the calendar service is only queried when the caller starts enumerating,
-        /// and again on every re-enumeration.
+        /// and again on every re-enumeration. Days run from startDate to endDate inclusive.
         /// </summary>
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query,
             DefaultNodeBehavior defaultNodeBehavior) {
-            DayStartShift dayStartShift = _globalAppSettings.DayShift;
-            foreach (MObject o in _office365CalenderService.GetObjectsBetween(_credentials, _globalAppSettings.UserId.ToString(),
-                startDate, endDate, _globalAppSettings.DayShift)) {
-                // A new group is created per appointment, so appointments never share a group even
-                // when titles match.
-                var group = _timelineEntityFactory.Create<Group>(timeline);
-                group.Color = "#ffac4c";
-                var activity = _timelineEntityFactory.Create<Activity>(timeline);
-                activity.Name = o.Title;
-
-                // The body type is tagged only when a body exists; an appointment without a body
-                // gets no tag.
-                if (o.Body != null) {
-                    activity.Tags.Add(o.BodyType.ToLower());
+            DayStartShift dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
+            var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+            if (exchangeCalendarTimeline.AccessToken != null)
+                _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
+            for (var date = startDate; date <= endDate; date++) {
+                foreach (var activity in ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline,
+                    () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline),
+                    date.AsStartDateTime(dayStartShift), date.AsEndDateTime(dayStartShift), _office365CalenderService,
+                    _iIpe.Decrypt, dayStartShift)) {
+                    yield return activity;
                 }
-                
-                activity.StartTime = o.StartTime;
-                activity.EndTime = o.EndTime;
-                // This overwrites the colour set just after the group was created, so every group
-                // ends up with this value.
-                group.Color = "#FF0000FF";
-                activity.Groups.Add(group);
-                yield return activity;
             }
         }
     }

@@ -1,21 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Oblatix.ManicTime.Client.Plugins;
-using Oblatix.ManicTime.Client.Views.DayView;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Folders;
-using Oblatix.ManicTime.Plugins.Groups;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.Time;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Folders;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.DayStartShifting;
 using ManicTime.Office365Calendar;
 using System.Windows;
-using ClientPlugins.Timelines.Office365Calendar;
 using ManicTime.Api;
-using Oblatix.ManicTime.Common.Servers.Repositories;
-using Activity = Oblatix.ManicTime.Plugins.Activities.Activity;
+using Activity = Finkit.ManicTime.Plugins.Activities.Activity;
 
 
 namespace ClientPlugins.Timelines.ExchangeCalendar 
@@ -45,43 +43,25 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             // thrown inside are not passed to it.
             ThreadHelper.QueueUserWorkItem(
                 delegate {
-                    DayStartShift dayStartShift = _globalAppSettings.DayShift;
+                    DayStartShift dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
                     // Copies the keys so the loop does not depend on the caller's dictionary
                     // staying unchanged.
                     List<Timeline> timelines = new List<Timeline>(from t in timelinesWithTimestamps.Keys
                         select t);
                     foreach (Timeline timeline in timelines) {
-                        List<Activity> activities = new List<Activity>();
-                        // The local times are converted to Unix timestamps, the same integer form
-                        // the fetcher receives as its start and end dates.
-                        foreach (MObject o in _office365CalenderService.GetObjectsBetween(_credentials,
-                            _globalAppSettings.UserId.ToString(), fromLocalTime.ToUnixTimestamp(),
-                            toLocalTime.ToUnixTimestamp(), _globalAppSettings.DayShift)) {
-                            // Groups and activities are created against the current timeline, so
-                            // each timeline gets its own entity instances.
-                            var group = _timelineEntityFactory.Create<Group>(timeline);
-                            group.Color = "#ffac4c";
-                            var activity = _timelineEntityFactory.Create<Activity>(timeline);
-                            activity.Name = o.Title;
+                        // Groups and activities are created against the current timeline, so
+                        // each timeline gets its own entity instances.
+                        var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+                        if (exchangeCalendarTimeline.AccessToken != null)
+                            _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
+                        Activity[] loadedActivities = ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline,
+                            () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline),
+                            fromLocalTime, toLocalTime, _office365CalenderService, _iIpe.Decrypt, dayStartShift);
 
-                            if (o.Body != null)
-                                activity.Tags.Add(o.BodyType.ToLower());
-
-                            activity.StartTime = o.StartTime;
-                            activity.EndTime = o.EndTime;
-                            // Replaces the colour assigned above; the last assignment is the one
-                            // the group keeps.
-                            group.Color = "#FF0000FF";
-                            activity.Groups.Add(group);
-                            activities.Add(activity);
-                        }
-
-                        Activity[] loadedActivities = activities.ToArray();
-                        // The callback fires once per timeline, each time with a dictionary
-                        // covering all timelines mapped to the current timeline's activities; with
-                        // no timelines it never fires.
+                        // The callback fires once per timeline, each time with that timeline's
+                        // activities alone; with no timelines it never fires.
                         onLoadComplete(
-                            timelines.ToDictionary(
+                            new[] { timeline }.ToDictionary(
                                 t => t, _ => new DayViewLoadResult(loadedActivities, new Folder[] { }, null)),
                             null);
                     }

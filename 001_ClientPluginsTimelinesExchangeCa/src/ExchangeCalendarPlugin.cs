@@ -2,7 +2,6 @@ using System;
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
 using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Client.ActivityTimelines;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
@@ -10,8 +9,6 @@ using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Client.Views.DayView;
-using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager.Bootloader;
-using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager.Bootloader.Tasks;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar;
 

@@ -1,4 +1,4 @@
-using CyveTor;
+using ManicTime;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
@@ -18,7 +18,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             // Transient, so each wizard opening resolves a fresh view model and no state carries
             // over from an earlier run.
             services.AddTransient<Wizard.AddExchangeCalendarSourceTimelineViewModel>();
-            services.AddSingleton<CyveTor.Office365Calendar.DataAccessApi>();
+            services.AddSingleton<ManicTime.Office365Calendar.DataAccessApi>();
             services.AddSingleton<ExchangeCalendarActivityFetcher>();
         }
     }

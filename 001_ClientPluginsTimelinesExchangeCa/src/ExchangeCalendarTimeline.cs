@@ -1,7 +1,7 @@
 using System;
-using Oblatix.CyveTor.Common;
-using Oblatix.CyveTor.Plugins.Timelines;
-using CyveTor.Office365Calendar;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins.Timelines;
+using ManicTime.Office365Calendar;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {

@@ -24,9 +24,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             var application =
                 PublicClientApplicationBuilder
-                    .Create(AuthenticationConstants.ApplicationId)
+                    .Create(AuthenticationConstants.ClientId)
                     .WithAuthority(AadAuthorityAudience.AzureAdMultipleOrgs, false)
-                    .WithRedirectUri(AuthenticationConstants.RedirectUri)
+                    .WithRedirectUri(AuthenticationConstants.ReplyUri)
                     .Build();
 
             application.UserTokenCache.SetAfterAccess(OnTokenCacheHasChanged);
@@ -56,8 +56,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 {
                     var application =
                         PublicClientApplicationBuilder
-                            .Create(AuthenticationConstants.ApplicationId)
-                            .WithRedirectUri(AuthenticationConstants.RedirectUri)
+                            .Create(AuthenticationConstants.ClientId)
+                            .WithRedirectUri(AuthenticationConstants.ReplyUri)
                             .Build();
 
                     // The before-access callback must be set before GetAccountsAsync, or the

@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using Oblatix.ManicTime.Client.Plugins;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Groups;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.DayStartShifting;
-using Oblatix.ManicTime.Shared.ManicTimeGrammar;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.ManicTimeGrammar;
 
 namespace ClientPlugins.Timelines.GoogleCalendar;
 
@@ -39,9 +39,9 @@ public class GoogleCalendarActivityFetcher : IActivityFetcher
         // The shift is read once per enumeration, so every day in the range uses the same day
         // boundaries even if the setting changes meanwhile.
         var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
-        // The loop starts one day before startDate and stops before endDate, so for startDate 10
-        // and endDate 12 it loads days 9, 10 and 11.
-        for (var date = startDate - 1; date < endDate; ++date)
+        // The loop runs from startDate to endDate inclusive, so for startDate 10 and endDate 12 it
+        // loads days 10, 11 and 12.
+        for (var date = startDate; date <= endDate; ++date)
         {
             // Within each day, events are yielded latest-ending first.
             foreach (var activity in _googleCalendarImporter.GetEvents(

@@ -6,7 +6,6 @@ using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Reporting.ActivityReport;
-using Finkit.ManicTime.Shared.Time;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {

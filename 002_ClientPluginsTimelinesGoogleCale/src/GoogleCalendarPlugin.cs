@@ -2,9 +2,7 @@ using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Shared.Configuration;
-using Finkit.ManicTime.Shared.Resources;
-using Finkit.ManicTime.Shared.Web;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
@@ -17,6 +15,23 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         public const string SourceTypeName = "ManicTime/GoogleCalendar";
         public const string TimelineTypeName = "ManicTime/GoogleCalendar";
         private const string NAME_LABEL = "ManicTime.Plugin.GoogleCalendar.Name";
+
+        /// <summary>
+        /// Registers the timeline type that Create builds, with its timeline factory, day-view
+        /// loader, activity fetcher, add-timeline wizard and source type.
+        /// </summary>
+        public GoogleCalendarPlugin(ITranslator translator, IPluginService pluginService, ITimelineTypeRegistry timelineTypeRegistry, ISourceTypeRegistry sourceTypeRegistry, GoogleCalendarDayViewLoader loader, GoogleCalendarActivityFetcher activityFetcher, Func<AddGoogleCalendarTimelineViewModel> createAddGoogleCalendarTimelineViewModel)
+        {
+            var timelineType = Create(translator, pluginService);
+            timelineTypeRegistry.RegisterTimeline(timelineType);
+            timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName, () => (GoogleCalendarTimeline)timelineType.CreateTimeline());
+            sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, loader);
+            sourceTypeRegistry.RegisterAddTimelineViewModelFactory(TimelineTypeName, createAddGoogleCalendarTimelineViewModel);
+            sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, activityFetcher);
+            sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation(NAME_LABEL), 19)
+                                                     .WithHelpTopic(WebTopics.HelpAddGoogleTimeline)
+                                                     .WithGetDescription(() => translator.GetTranslation("Plugin.Google.Calendar.Description")));
+        }
 
         /// <summary>
         /// Builds the Google Calendar timeline type and registers the activity entity factory the

@@ -1,5 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
-using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
@@ -22,6 +22,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             services.AddSingleton<GoogleCalendarImporter>();
             services.AddSingleton<GoogleCalendarDayViewLoader>();
             services.AddSingleton<GoogleCalendarActivityFetcher>();
+            services.AddTransient<Wizard.AddGoogleCalendarTimelineViewModel>();
         }
     }
 }

@@ -23,6 +23,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
       set => this.Properties[nameof(CalendarsToShow)]= value;
     }
 
+    public string TimelineKey
+    {
+      get => GetPropertyValueOrDefault<string>(nameof(TimelineKey));
+      set => this.Properties[nameof(TimelineKey)]= value;
+    }
+
     public GoogleCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName) : base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
     {
     }

@@ -59,7 +59,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
                 }
 
-                var session = outlook.GetType().InvokeMember(ResourceStrings.GetString(39348), System.Reflection.BindingFlags.GetProperty, null, outlook, new object[] { });
+                var session = outlook.GetType().InvokeMember(StringResources.GetString(39348), System.Reflection.BindingFlags.GetProperty, null, outlook, new object[] { });
                 var objNS = outlook.GetType().InvokeMember("GetNamespace", System.Reflection.BindingFlags.InvokeMethod, null, outlook, new object[] { "MAPI" });
 
                 var receivedActivities = new List<Activity>();
@@ -95,11 +95,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     object calendarFolder;
                     if (currentOutlookCalendar.OutlookCalendarId == null)
                     {
-                        calendarFolder = objNS.GetType().InvokeMember(ResourceStrings.GetString(39270), System.Reflection.BindingFlags.InvokeMethod, null, objNS, new object[] { ConstantData.GetInt(76) });
+                        calendarFolder = objNS.GetType().InvokeMember(StringResources.GetString(39270), System.Reflection.BindingFlags.InvokeMethod, null, objNS, new object[] { ConstantData.GetInt(76) });
                     }
                     else
                     {
-                        calendarFolder = session.GetType().InvokeMember(ResourceStrings.GetString(39281), System.Reflection.BindingFlags.InvokeMethod, null, session, new object[] { currentOutlookCalendar.OutlookCalendarId });
+                        calendarFolder = session.GetType().InvokeMember(StringResources.GetString(39281), System.Reflection.BindingFlags.InvokeMethod, null, session, new object[] { currentOutlookCalendar.OutlookCalendarId });
                     }
 
                     var items = calendarFolder.GetType().InvokeMember("Items", System.Reflection.BindingFlags.InvokeMethod, null, calendarFolder, null);
@@ -140,7 +140,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             var subject = item.GetType().InvokeMember("Subject", System.Reflection.BindingFlags.GetProperty, null, item, null).ToString();
 
                             var entryId = item.GetType().InvokeMember("EntryID", System.Reflection.BindingFlags.GetProperty, null, item, null).ToString();
-                            var tooltipDetail = item.GetType().InvokeMember(ResourceStrings.GetString(39678), System.Reflection.BindingFlags.GetProperty, null, item, null).ToString();
+                            var tooltipDetail = item.GetType().InvokeMember(StringResources.GetString(39678), System.Reflection.BindingFlags.GetProperty, null, item, null).ToString();
 
                             var activity = getNewActivity();
                             activity.SourceId = entryId;
@@ -269,7 +269,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 
                 outlook = Activator.CreateInstance(outlookType);
                 
-                var ns = outlook.GetType().InvokeMember(ResourceStrings.GetString(40185),
+                var ns = outlook.GetType().InvokeMember(StringResources.GetString(40185),
                     System.Reflection.BindingFlags.GetProperty, null, outlook, new object[] { });
 
                 var folders = ns.GetType().InvokeMember("Folders",

@@ -1,6 +1,5 @@
 using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Common;
-using Finkit.ManicTime.Common.CustomTypes;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
@@ -14,6 +13,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
     using System.Windows;
     using ManicTime;
     using Finkit.ManicTime.Common.TimelineProperties;
+    using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
     using Timeline = Finkit.ManicTime.Plugins.Timelines.Timeline;
 
 
@@ -27,6 +27,23 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// </summary>
         public const string SourceTypeName = "ManicTime/OutlookCalendar";
         public const string TimelineTypeName = "ManicTime/OutlookCalendar";
+
+        /// <summary>
+        /// Registers the Outlook calendar timeline type with its factories, day-view loader,
+        /// activity fetcher and source type; there is no add-timeline wizard to register.
+        /// </summary>
+        public OutlookCalendarPlugin(ITranslator translator, ITimelineTypeRegistry timelineTypeRegistry, ISourceTypeRegistry sourceTypeRegistry, PluginContext pluginContext, OutlookCalendarDayViewLoader loader, OutlookCalendarActivityFetcher activityFetcher)
+        {
+            var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => translator.GetTranslation(SourceNameResourceKey))
+                                .WithAllowMultipleInstances(true);
+            timelineTypeRegistry.RegisterTimeline(timelineType);
+            timelineTypeRegistry.RegisterTimelineFactory<OutlookCalendarTimeline>(TimelineTypeName, () =>
+                new OutlookCalendarTimeline(timelineType, SourceTypeName, "ManicTime.Plugin.OutlookCalendar.DefaultDisplayNameFormat", t => t.TimelineType.GetDefaultDisplayName()));
+            timelineTypeRegistry.RegisterTimelineEntityFactory(TimelineTypeName, () => new SingleGroupActivity());
+            sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, loader);
+            sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, activityFetcher);
+            sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation(SourceNameResourceKey), 20));
+        }
     }
 
     public class OutlookCalendarPluginServiceConfigurator : IServiceConfigurator

@@ -24,6 +24,20 @@ namespace Plugins.AutoDeskInventor
         // For caching (if not disabled)
         private readonly Dictionary<string, DocumentInfo> _cache = new Dictionary<string, DocumentInfo>();
 
+        // While Inventor is busy it answers with RPC_E_SERVERCALL_RETRYLATER; the last document
+        // read for the process stands until it answers again.
+        protected override DocumentInfo GetDocumentFromApplication(ApplicationInfo application)
+        {
+            try
+            {
+                return _cache[application.ProcessName] = GetInventorDrawing();
+            }
+            catch (COMException e) when ((uint)e.HResult == RPC_E_SERVERCALL_RETRYLATER)
+            {
+                return _cache.GetValueOrDefault(application.ProcessName);
+            }
+        }
+
         // This collects the data from invertor via COM
         private DocumentInfo GetInventorDrawing()
         {

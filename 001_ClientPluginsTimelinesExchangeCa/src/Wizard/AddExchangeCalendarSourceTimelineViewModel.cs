@@ -247,9 +247,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 			{
 				// A new timeline is made only when not editing; the same check decides Add versus
 				// Update further down.
-				var timeline = State.EditedTimeline == null ? (ExchangeCalendarTimeline)_timelineFactory.Create("EexchangeCalendar_Description", "EexchangeCalendar_Description") : (ExchangeCalendarTimeline)State.EditedTimeline;
+				var timeline = State.EditedTimeline == null ? (ExchangeCalendarTimeline)_timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.TimelineTypeName) : (ExchangeCalendarTimeline)State.EditedTimeline;
 				if (State.EditedTimeline == null)
-					timeline.SourceTypeName = "EexchangeCalendar_Description";
+					timeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
 
 				timeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["Wizard_Exchange_TimelineSource_Description"];
 				// The value is read as seconds; the "5" default becomes 5 seconds, and the 120
@@ -260,8 +260,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 				timeline.AccessToken = _credentials.AccessToken;
 				timeline.SerializedTokenCacheFormat = _credentials.SerializedTokenCacheFormat;
 				timeline.Color = GetColor();
-				((ConcurrentDictionary<string, object>)timeline.Properties).TryRemove(StringTable.GetString(26968), out _);
-				((ConcurrentDictionary<string, object>)timeline.Properties).TryRemove(StringTable.GetString(27055), out _);
+				((ConcurrentDictionary<string, object>)timeline.Properties).TryRemove(StringResources.GetString(26968), out _);
+				((ConcurrentDictionary<string, object>)timeline.Properties).TryRemove(StringResources.GetString(27055), out _);
 
 				if (_credentials.SerializedTokenCache != null)
 				{

@@ -4,15 +4,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using ClientPlugins.Timelines.GoogleCalendar.Properties;
-using Oblatix.ManicTime.Client.Main.Views;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Core;
-using Oblatix.ManicTime.Client;
-using Oblatix.ManicTime.Common.Localization;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Client.Main.Localization;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Client;
+using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Helpers;
 using Google.Apis.Auth.OAuth2;
 
 namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
