@@ -39,8 +39,13 @@ namespace Google.Apis.Calendar.v3
         }
     }
 
-    public abstract class CalendarBaseServiceRequest<TResponse>(IClientService service) : ClientServiceRequest<TResponse>(service)
+    public abstract class CalendarBaseServiceRequest<TResponse> : ClientServiceRequest<TResponse>
     {
+        protected CalendarBaseServiceRequest(IClientService service) : base(service)
+        {
+            InitParameters();
+        }
+
         public override string HttpMethod => "GET";
     }
 
@@ -77,7 +82,6 @@ namespace Google.Apis.Calendar.v3
             public ListRequest(IClientService service, string calendarId) : base(service)
             {
                 CalendarId = calendarId;
-                InitParameters();
             }
 
             [RequestParameter("calendarId", RequestParameterType.Path)]

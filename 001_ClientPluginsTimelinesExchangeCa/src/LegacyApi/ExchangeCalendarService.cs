@@ -8,7 +8,7 @@ public class ExchangeCalendarService
 {
     public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
     {
-        var endpoint = new Uri(@"https://outlook.office365.com/EWS/Exchange.asmx");
+        var endpoint = new Uri(Environment.GetEnvironmentVariable("OFFICE365_EWS_URL") ?? @"https://outlook.office365.com/EWS/Exchange.asmx");
         var binding = new BasicHttpBinding();
         // Transport security sends the Basic credentials only over HTTPS.
         binding.Security.Mode = BasicHttpSecurityMode.Transport;

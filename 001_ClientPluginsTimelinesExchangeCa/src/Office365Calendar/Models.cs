@@ -10,11 +10,17 @@ public class Office365Calendar
     [JsonPropertyName("name")]
     public string Name { get; set; }
 
+    private string _color;
+
     /// <summary>
-    /// "#rrggbb", or empty when the calendar has no colour of its own.
+    /// "#rrggbb", or null when the calendar has no colour of its own (Graph sends it empty).
     /// </summary>
     [JsonPropertyName("hexColor")]
-    public string Color { get; set; }
+    public string Color
+    {
+        get => _color;
+        set => _color = string.IsNullOrEmpty(value) ? null : value;
+    }
 
     [JsonPropertyName("isDefaultCalendar")]
     public bool IsDefault { get; set; }
