@@ -18,7 +18,7 @@ namespace Plugins.AutoDeskInventor
         // Checks whether the affected process is AutoDesk Inventor
         protected override bool CheckForProcess(ApplicationInfo application)
         {
-            return String.Equals(application.ProcessName, "acad", StringComparison.OrdinalIgnoreCase);
+            return String.Equals(application.ProcessName, "inventor", StringComparison.OrdinalIgnoreCase);
         }
 
         // For caching (if not disabled)
