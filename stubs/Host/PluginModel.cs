@@ -13,6 +13,7 @@ using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using ManicTime.Api;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ManicTime
@@ -63,23 +64,6 @@ namespace Finkit.ManicTime.Common
         public const string AuthenticationIssues = "help/authentication-issues";
     }
 
-}
-
-namespace ManicTime.Api
-{
-    /// <summary>
-    /// The host's password protector. On this machine there is no Windows data protection: a
-    /// stored password is the Base64 form of its UTF-8 text, and Decrypt turns it back.
-    /// </summary>
-    public interface IPE
-    {
-        string Decrypt(string protectedText);
-    }
-
-    public class PasswordProtector : IPE
-    {
-        public string Decrypt(string protectedText) => System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(protectedText));
-    }
 }
 
 namespace Finkit.ManicTime.Common.TimelineProperties
@@ -317,7 +301,7 @@ namespace Finkit.ManicTime.Client.Plugins
             services.AddSingleton<ITimelineFactory>(Registry);
             services.AddSingleton<ITimelineEntityFactory>(Registry);
             services.AddSingleton<ITranslator, Translator>();
-            services.AddSingleton<global::ManicTime.Api.IPE, global::ManicTime.Api.PasswordProtector>();
+            services.AddSingleton<IPE, PasswordProtector>();
             services.AddSingleton<GlobalAppSettings>();
             services.AddSingleton<TimelinesMessageClient>();
             services.AddSingleton(new PluginContext(pluginAssembly.GetName().Name!, contentRoot));
