@@ -248,12 +248,7 @@ namespace Finkit.ManicTime.Plugins.Timelines
 
         public void RegisterSourceType(SourceType sourceType) => SourceTypes[sourceType.Name] = sourceType;
 
-        public Timeline Create(string timelineTypeName, string description)
-        {
-            var timeline = TimelineFactories[timelineTypeName]();
-            timeline.SourceTypeName ??= timelineTypeName;
-            return timeline;
-        }
+        public Timeline Create(string timelineTypeName, string description) => TimelineFactories[timelineTypeName]();
 
         /// <summary>
         /// Groups are plain; activities come from the entity factory of the timeline's type, else
@@ -351,17 +346,14 @@ namespace Finkit.ManicTime.Client.Plugins
 namespace Finkit.ManicTime.Client.Timelines.Messaging
 {
     /// <summary>
-    /// Saves a timeline to the host's store; here the store is memory, and each save stamps the
+    /// Saves a timeline to the host's store; here there is no store, and each save stamps the
     /// timeline anew.
     /// </summary>
     public class TimelinesMessageClient
     {
-        public ConcurrentDictionary<Timeline, long> Saved { get; } = new();
-
         public Task<Timeline> SaveTimeline(Timeline timeline, CancellationToken cancellationToken)
         {
             timeline.Timestamp = DateTime.UtcNow.Ticks;
-            Saved[timeline] = timeline.Timestamp;
             return Task.FromResult(timeline);
         }
     }
