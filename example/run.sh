@@ -9,7 +9,7 @@ dotnet build stubs/CloudServer -v q -nologo >/dev/null
 dotnet build example -v q -nologo >/dev/null
 dotnet stubs/CloudServer/bin/Debug/net10.0/CloudServer.dll example/data/cloud.json "$work/cert.pem" >"$work/server.log" 2>&1 &
 server=$!
-until grep -q "Listening on" "$work/server.log"; do
+until grep -qs "Listening on" "$work/server.log"; do
   kill -0 $server 2>/dev/null || { cat "$work/server.log"; exit 1; }
   sleep 0.2
 done

@@ -1,4 +1,5 @@
 using ClientPlugins.Timelines.OutlookCalendar;
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 
@@ -19,6 +20,28 @@ public class OutlookCalendarTests(Cloud cloud)
         var report = Assert.Single(cloud.LoadDay(timeline));
         Assert.Null(report.Results[timeline]);
         Assert.NotNull(report.Error);
+    }
+
+    [Fact]
+    public async Task WizardSavesOneCalendarPerCheckedFolderAndRefusesNone()
+    {
+        var wizard = (AddOutlookCalendarSourceTimelineViewModel)cloud.Host.Registry.AddTimelineViewModelFactories[OutlookCalendarPlugin.TimelineTypeName]();
+        wizard.OnViewLoaded(false);
+        Assert.NotNull(wizard.Error);
+
+        wizard.CalendarList = new[] { "Mailbox/Calendar", "Mailbox/Calendar/Team", "Mailbox/Holidays" }
+            .Select(name => new OutlookCalendarModelItem { OutlookCalendarFolder = new OutlookCalendarFolder { Name = name, Id = "id-" + name } })
+            .ToArray();
+        Assert.False(await wizard.CanMoveToNextPage());
+        Assert.True(wizard.NoCalendarsSelectedMessageVisible);
+        Assert.Empty(wizard.State.AddedTimelines);
+
+        wizard.CalendarList[0].IsChecked = wizard.CalendarList[2].IsChecked = true;
+        Assert.True(await wizard.CanMoveToNextPage());
+        var timeline = Assert.IsType<OutlookCalendarTimeline>(Assert.Single(wizard.State.AddedTimelines));
+        Assert.Equal(OutlookCalendarPlugin.SourceTypeName, timeline.SourceTypeName);
+        Assert.Equal(new[] { ("Mailbox/Calendar", "id-Mailbox/Calendar"), ("Mailbox/Holidays", "id-Mailbox/Holidays") },
+            timeline.OutlookCalendars.Select(c => (c.Name, c.OutlookCalendarId)));
     }
 
     [Fact]

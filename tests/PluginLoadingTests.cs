@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Resources;
 using ClientPlugins.Timelines.ExchangeCalendar;
 using Finkit.ManicTime.Client.Plugins;
 
@@ -16,5 +18,9 @@ public class PluginLoadingTests
         Assert.IsType<ExchangeCalendarActivityFetcher>(host.Registry.ActivityFetchers[name]);
         Assert.True(host.Registry.AddTimelineViewModelFactories.ContainsKey(name));
         Assert.IsType<ExchangeCalendarTimeline>(host.Registry.Create(name, name));
+
+        // The host finds the icon at its registered path among the assembly's WPF resources.
+        using var resources = new ResourceReader(typeof(ExchangeCalendarPlugin).Assembly.GetManifestResourceStream("Plugins.g.resources")!);
+        Assert.Contains(host.Registry.SourceTypes[name].Icon32Path!.ToLowerInvariant(), resources.Cast<DictionaryEntry>().Select(e => e.Key));
     }
 }

@@ -20,7 +20,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
     [Plugin]
     public class OutlookCalendarPlugin
     {
-        private const string SourceNameResourceKey = "ManicTime.Plugin.OutlookCalendar.Name";
+        internal const string SourceNameResourceKey = "ManicTime.Plugin.OutlookCalendar.Name";
 
         /// <summary>
         /// The source and timeline type names are the same string.
@@ -30,9 +30,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
         /// <summary>
         /// Registers the Outlook calendar timeline type with its factories, day-view loader,
-        /// activity fetcher and source type; there is no add-timeline wizard to register.
+        /// add-timeline wizard, activity fetcher and source type.
         /// </summary>
-        public OutlookCalendarPlugin(ITranslator translator, ITimelineTypeRegistry timelineTypeRegistry, ISourceTypeRegistry sourceTypeRegistry, PluginContext pluginContext, OutlookCalendarDayViewLoader loader, OutlookCalendarActivityFetcher activityFetcher)
+        public OutlookCalendarPlugin(ITranslator translator, ITimelineTypeRegistry timelineTypeRegistry, ISourceTypeRegistry sourceTypeRegistry, PluginContext pluginContext, OutlookCalendarDayViewLoader loader, OutlookCalendarActivityFetcher activityFetcher, Func<AddOutlookCalendarSourceTimelineViewModel> createAddOutlookCalendarSourceTimelineViewModel)
         {
             var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => translator.GetTranslation(SourceNameResourceKey))
                                 .WithAllowMultipleInstances(true);
@@ -41,6 +41,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 new OutlookCalendarTimeline(timelineType, SourceTypeName, "ManicTime.Plugin.OutlookCalendar.DefaultDisplayNameFormat", t => t.TimelineType.GetDefaultDisplayName()));
             timelineTypeRegistry.RegisterTimelineEntityFactory(TimelineTypeName, () => new SingleGroupActivity());
             sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, loader);
+            sourceTypeRegistry.RegisterAddTimelineViewModelFactory(TimelineTypeName, createAddOutlookCalendarSourceTimelineViewModel);
             sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, activityFetcher);
             sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation(SourceNameResourceKey), 20));
         }
@@ -54,6 +55,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             // of it.
             services.AddSingleton<OutlookCalendarDayViewLoader>();
             services.AddSingleton<OutlookCalendarActivityFetcher>();
+            // Transient, so each wizard opening gets a fresh view model.
+            services.AddTransient<AddOutlookCalendarSourceTimelineViewModel>();
         }
     }
 

@@ -68,7 +68,7 @@ public class AutomationElement(ControlType controlType, string name, string? val
             return Windows.GetValueOrDefault(windowHandle);
     }
 
-    public AutomationElement[] FindAll(TreeScope scope, Condition condition) => children;
+    public AutomationElementCollection FindAll(TreeScope scope, Condition condition) => new(children);
 
     /// <summary>
     /// Only the value pattern exists here, and only on elements that carry a value.
@@ -77,4 +77,12 @@ public class AutomationElement(ControlType controlType, string name, string? val
         pattern == ValuePattern.Pattern && value != null
             ? new ValuePattern(value)
             : throw new InvalidOperationException("Unsupported pattern.");
+}
+
+/// <summary>
+/// The elements that FindAll found, enumerated without a type as the real collection is.
+/// </summary>
+public class AutomationElementCollection(AutomationElement[] elements) : System.Collections.IEnumerable
+{
+    public System.Collections.IEnumerator GetEnumerator() => elements.GetEnumerator();
 }

@@ -6,7 +6,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
     {
         public AddOutlookCalendarSourceTimelineView()
         {
-            // Loads the markup for this view, which declares no content of its own.
+            // Loads the markup for this view.
             InitializeComponent();
         }
     }

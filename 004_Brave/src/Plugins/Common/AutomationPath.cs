@@ -44,7 +44,7 @@ public class AutomationPath(IReadOnlyList<AutomationPathStep> steps, ILogger log
     {
         if (step == steps.Count)
             return element;
-        var matches = element.FindAll(TreeScope.Children, Condition.TrueCondition).Where(steps[step].Matches);
+        var matches = element.FindAll(TreeScope.Children, Condition.TrueCondition).Cast<AutomationElement>().Where(steps[step].Matches);
         foreach (var child in searchAllMatches ? matches : matches.Take(1))
         {
             var found = Walk(child, step + 1);
