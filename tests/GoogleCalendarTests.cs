@@ -32,8 +32,8 @@ public class GoogleCalendarTests(Cloud cloud)
         Assert.Equal(new[] { "Carla|Gym|07:00-08:00|False", "Carla|Lunch with Dan (Corner cafe)|12:00-13:00|False" },
             personalActivities.Select(Cloud.Describe).Order());
         Assert.Equal(0x42d692, personalActivities[0].Group!.Color);
-        // "On call" runs past the day's end and is left out.
-        Assert.Equal(new[] { "Team|Release|16:00-17:00|False", "Team|Team sync|10:00-10:30|False" },
+        // "On call" runs past the day's end and is clamped to it.
+        Assert.Equal(new[] { "Team|On call|22:00-00:00|False", "Team|Release|16:00-17:00|False", "Team|Team sync|10:00-10:30|False" },
             reports.Single(r => r.Results.ContainsKey(team)).Results[team].Activities.Select(Cloud.Describe).Order());
     }
 

@@ -49,11 +49,15 @@ public class Office365Tests(Cloud cloud)
     }
 
     [Fact]
-    public void RefusedTokenFailsTheFetch()
+    public void RefusedTokenFailsTheFetchAndIsReportedByTheDayView()
     {
-        var error = Assert.ThrowsAny<Exception>(() => cloud.Fetch(O365("Nobody", "expired-token")));
+        var nobody = O365("Nobody", "expired-token");
+        var error = Assert.ThrowsAny<Exception>(() => cloud.Fetch(nobody));
 
         Assert.Contains("401", error.GetBaseException().Message);
+        var report = Assert.Single(cloud.LoadDay(nobody));
+        Assert.Null(report.Results[nobody]);
+        Assert.Contains("401", report.Error.GetBaseException().Message);
     }
 
     [Fact]

@@ -39,8 +39,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         public void BeginLoad(Dictionary<Timeline, object> timelinesWithTimestamps, DateTime fromLocalTime,
             DateTime toLocalTime, Action<Dictionary<Timeline, DayViewLoadResult>, Exception> onLoadComplete) {
-            // The callback runs on the worker thread, not the caller's thread, and exceptions
-            // thrown inside are not passed to it.
+            // The callback runs on the worker thread, not the caller's thread; a timeline that
+            // fails to load is reported with a null result and the exception.
             ThreadHelper.QueueUserWorkItem(
                 delegate {
                     DayStartShift dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
@@ -49,21 +49,26 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     List<Timeline> timelines = new List<Timeline>(from t in timelinesWithTimestamps.Keys
                         select t);
                     foreach (Timeline timeline in timelines) {
-                        // Groups and activities are created against the current timeline, so
-                        // each timeline gets its own entity instances.
-                        var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
-                        if (exchangeCalendarTimeline.AccessToken != null)
-                            _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
-                        Activity[] loadedActivities = ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline,
-                            () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline),
-                            fromLocalTime, toLocalTime, _office365CalenderService, _iIpe.Decrypt, dayStartShift);
+                        try {
+                            // Groups and activities are created against the current timeline, so
+                            // each timeline gets its own entity instances.
+                            var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+                            if (exchangeCalendarTimeline.AccessToken != null)
+                                _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
+                            Activity[] loadedActivities = ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline,
+                                () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline),
+                                fromLocalTime, toLocalTime, _office365CalenderService, _iIpe.Decrypt, dayStartShift);
 
-                        // The callback fires once per timeline, each time with that timeline's
-                        // activities alone; with no timelines it never fires.
-                        onLoadComplete(
-                            new[] { timeline }.ToDictionary(
-                                t => t, _ => new DayViewLoadResult(loadedActivities, new Folder[] { }, null)),
-                            null);
+                            // The callback fires once per timeline, each time with that timeline's
+                            // activities alone; with no timelines it never fires.
+                            onLoadComplete(
+                                new[] { timeline }.ToDictionary(
+                                    t => t, _ => new DayViewLoadResult(loadedActivities, new Folder[] { }, null)),
+                                null);
+                        }
+                        catch (Exception ex) {
+                            onLoadComplete(new[] { timeline }.ToDictionary(t => t, _ => (DayViewLoadResult)null), ex);
+                        }
                     }
                 }
             );

@@ -176,6 +176,9 @@ public static class ExchangeCalendarImporter
                 if (from.GetShiftedTime(dayStartShift) != i.Start.ToLocalTime())
                     continue;
             }
+            // A timed item that the widened window found outside the range is skipped.
+            else if (i.Start.ToLocalTime() >= to || i.End.ToLocalTime() <= from)
+                continue;
 
             var a = getNewActivity();
             a.SourceId = i.ItemId.Id;

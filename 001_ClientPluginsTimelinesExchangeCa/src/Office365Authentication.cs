@@ -73,7 +73,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                     var authenticationResult = await application
                         .AcquireTokenSilent(AuthenticationConstants.GraphScopes, accounts.FirstOrDefault())
-                        .ExecuteAsync();
+                        .ExecuteAsync(cancellationToken);
 
                     _globalCredentials.SetGlobalCredentials(authenticationResult, _tokenCacheBytes, TokenCacheName);
                 }

@@ -49,16 +49,15 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                         group.DisplayName = group.DisplayKey = calendarEventGroup.Title;
                         group.Color = calendarEventGroup.Color;
 
-                        // All-day events are dropped. A timed event is kept only if it starts
-                        // strictly after the range start and ends at or before the range end, with
-                        // both sides compared after the day start shift is applied.
+                        // All-day events are dropped. A timed event is kept when it overlaps the
+                        // range, and is clamped to it below.
                         return
                             calendarEventGroup.CalendarEvents.Where(
                                 a =>
                                 a.IsAllDay
                                     ? false
-                                    : a.StartTime.DateTime.FromUnshiftedDateTime() > from.AsStartDate(dayStartShift) &&
-                                      a.EndTime.DateTime.FromUnshiftedDateTime() <= to.AsStartDate(dayStartShift))
+                                    : a.StartTime.DateTime.FromUnshiftedDateTime() < to &&
+                                      a.EndTime.DateTime.FromUnshiftedDateTime() > from)
                                 .Select(
                                     a =>
                                     {

@@ -70,19 +70,19 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 await GetCalendarColors(timelineKey);
             }
 
-            var service = await GetCalendarService(timelineKey).ConfigureAwait(false);
+            using var service = await GetCalendarService(timelineKey).ConfigureAwait(false);
             return await GoogleApiService.GetCalendarEventsAsync(service, from, to, calendarIds, CalendarColors).ConfigureAwait(false);
         }
 
         private async Task GetCalendarColors(string timelineKey)
         {
-            var service = await GetCalendarService(timelineKey).ConfigureAwait(false);
+            using var service = await GetCalendarService(timelineKey).ConfigureAwait(false);
             CalendarColors = await GoogleApiService.GetColorsAsync(service);
         }
 
         public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
         {
-            var service = await GetCalendarService(timelineKey).ConfigureAwait(false);
+            using var service = await GetCalendarService(timelineKey).ConfigureAwait(false);
             var items = await GoogleApiService.GetCalendarListAsync(service);
             return items.Items.Select(Transform).ToArray();
         }

@@ -43,8 +43,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
       // Null is treated as an empty string, so a null value fails the length check below.
       if (value == null)
         value = string.Empty;
-      // A value passes only when its text is longer than three characters.
-      if (value.ToString().Length <= 3)
+      // A value passes only when its text has at least three characters.
+      if (value.ToString().Length < 3)
         retVal = new ValidationResult(false, "Value must have at least 3 characters.");
 
       return retVal;

@@ -86,9 +86,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 catch (COMException)
                 { }
 
-                // The filter uses date-only strings in the current culture, so it selects whole
-                // days; the exact time overlap is checked again per item.
-                var appointmentFilter = "[Start]<= '" + to.ToString("d") + "' AND [End]>= '" + from.ToString("d") + "'";
+                // The filter uses strings in the current culture: the end with its time, the start
+                // as a whole day; the exact time overlap is checked again per item.
+                var appointmentFilter = "[Start]<= '" + to.ToString("g") + "' AND [End]>= '" + from.ToString("d") + "'";
 
                 foreach (var currentOutlookCalendar in outlookCalendars)
                 {

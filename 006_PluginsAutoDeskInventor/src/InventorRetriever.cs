@@ -42,6 +42,7 @@ namespace Plugins.AutoDeskInventor
         private DocumentInfo GetInventorDrawing()
         {
             object inventor = null;
+            object activeDoc = null;
             try
             {
                 // Attaches to an already running instance and never starts one; a null result
@@ -51,7 +52,7 @@ namespace Plugins.AutoDeskInventor
                 if (inventor == null)
                     return null;
 
-                var activeDoc = inventor.GetType().InvokeMember(
+                activeDoc = inventor.GetType().InvokeMember(
                     "ActiveDocument",
                     BindingFlags.GetProperty,
                     null,
@@ -89,8 +90,10 @@ namespace Plugins.AutoDeskInventor
             }
             finally
             {
-                // Releases the COM reference even when an early return or a failed COM call leaves
+                // Releases the COM references even when an early return or a failed COM call leaves
                 // the method.
+                if (activeDoc != null)
+                    Marshal.ReleaseComObject(activeDoc);
                 if (inventor != null)
                     Marshal.ReleaseComObject(inventor);
             }

@@ -166,9 +166,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 			{
 				Title = !string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? State.EditedTimeline.DisplayName : Translation.Current["Wizard_Exchange_TimelineSource_Description"];
 				var timeline = (ExchangeCalendarTimeline)State.EditedTimeline;
-				// Stored intervals are written back as whole seconds, e.g. 300 seconds shows as
-				// "300", in invariant culture so int.Parse can read it again.
-				UpdateInterval = State.EditedTimeline.UpdateInterval.TotalSeconds.ToString(CultureInfo.InvariantCulture);
+				// Stored intervals are written back as minutes, e.g. 300 seconds shows as "5", in
+				// invariant culture so int.Parse can read it again.
+				UpdateInterval = State.EditedTimeline.UpdateInterval.TotalMinutes.ToString(CultureInfo.InvariantCulture);
 				if (timeline.AccessToken != null)
 					_credentials.SetGlobalCredentialsFromTimelineOptions(timeline);
 				// When editing, the cached token is skipped so the saved credentials are
@@ -252,9 +252,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 					timeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
 
 				timeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["Wizard_Exchange_TimelineSource_Description"];
-				// The value is read as seconds; the "5" default becomes 5 seconds, and the 120
-				// fallback only applies when the text is empty.
-				timeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 120 : int.Parse(UpdateInterval));
+				// The value is read as minutes; the "5" default becomes 5 minutes, as does an empty
+				// text.
+				timeline.UpdateInterval = TimeSpan.FromMinutes(string.IsNullOrEmpty(UpdateInterval) ? 5 : int.Parse(UpdateInterval));
 				timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_credentials.ValidUntilUtc);
 
 				timeline.AccessToken = _credentials.AccessToken;

@@ -174,7 +174,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ?
 					Translation.Current[LocalizationKeys.TrackGoogleCalendar] : State.EditedTimeline.DisplayName;
 
-				await RetrieveCalendarList();
+				try
+				{
+					await RetrieveCalendarList();
+				}
+				catch (Exception ex)
+				{
+					Error = ex;
+				}
 			}
 
 			// Editing reuses the stored key, so authorizing again is disabled in that case.
@@ -314,9 +321,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			timeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current[LocalizationKeys.TrackGoogleCalendar] : Title;
 			// Fixed refresh period of 30 minutes.
 			timeline.UpdateInterval = TimeSpan.FromMinutes(30);
-			var calendarIds = CalendarList.Where(calendarListItem => calendarListItem.IsChecked).ToArray();
-			// At least one calendar must be checked; otherwise the page reports an error and stays
-			// open.
+			var calendarIds = (CalendarList ?? []).Where(calendarListItem => calendarListItem.IsChecked).ToArray();
+			// At least one calendar must be checked, from a list that was retrieved; otherwise the
+			// page reports an error and stays open.
 			if (!calendarIds.Any())
 			{
 				Error = new ArgumentException(LocalizationKeys.ConnectionFailure);
