@@ -38,10 +38,6 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 .SelectMany(
                     calendarEventGroup =>
                     {
-                        // The day start shift is read from a fresh settings snapshot for each
-                        // calendar group.
-                        DayStartShift dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
-
                         // Each calendar becomes one group, so its title and colour are shared by
                         // all of its events.
                         var group = createGroup();
