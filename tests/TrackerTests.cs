@@ -82,9 +82,9 @@ public class TrackerTests
     [Fact]
     public void AddressBarTextBecomesAnAddressOrNothing()
     {
-        Assert.Equal("https://example.org/a?b=1", b.ao("https://example.org/a?b=1")!.ToString());
-        Assert.Equal("http://example.com/docs", b.ao(" example.com/docs ")!.ToString());
-        Assert.Null(b.ao("how to bake bread"));
-        Assert.Null(b.ao("bread"));
+        Assert.Equal("https://example.org/a?b=1", BrowserHelper.ToAddress("https://example.org/a?b=1")!.ToString());
+        Assert.Equal("http://example.com/docs", BrowserHelper.ToAddress(" example.com/docs ")!.ToString());
+        Assert.Null(BrowserHelper.ToAddress("how to bake bread"));
+        Assert.Null(BrowserHelper.ToAddress("bread"));
     }
 }

@@ -21,7 +21,7 @@ internal sealed class StringResources
         private StringTable()
         {
             // The resource name comes from DecodeChars with key 0.
-            var stream = x.fv(Assembly.GetExecutingAssembly().GetManifestResourceStream(Decoder(0)));
+            var stream = StringTableStream.Prepare(Assembly.GetExecutingAssembly().GetManifestResourceStream(Decoder(0)));
             var binaryReader = new BinaryReader(stream);
             _strings = new Dictionary<int, string>();
             long length = stream.Length;

@@ -30,12 +30,12 @@ public class Brave89Automation(ILoggerFactory loggerFactory) : IAutomationDocume
     }
 
     /// <summary>
-    /// Text that b.ao does not turn into a Uri yields no document; otherwise the host becomes the
-    /// group and the full address the name.
+    /// Text that BrowserHelper.ToAddress does not turn into a Uri yields no document; otherwise the
+    /// host becomes the group and the full address the name.
     /// </summary>
     public DocumentInfo? GetDocumentFromProcess(IntPtr windowHandle)
     {
-        Uri? uri = b.ao(_path.GetTextValue(windowHandle));
+        Uri? uri = BrowserHelper.ToAddress(_path.GetTextValue(windowHandle));
         if (uri != null)
         {
             return new DocumentInfo

@@ -37,7 +37,7 @@ public class Brave92Automation(ILoggerFactory loggerFactory) : IAutomationDocume
     /// </summary>
     public DocumentInfo? GetDocumentFromProcess(IntPtr windowHandle)
     {
-        Uri? uri = b.ao(_path.GetTextValue(windowHandle));
+        Uri? uri = BrowserHelper.ToAddress(_path.GetTextValue(windowHandle));
         if (uri != null)
         {
             return new DocumentInfo

@@ -2,13 +2,13 @@ using UIAComWrapper;
 
 namespace Plugins.Common;
 
-internal static class b
+internal static class BrowserHelper
 {
     /// <summary>
     /// Address-bar text as a web address; text without a scheme is taken as http. Null for text
     /// that is no address, such as a search.
     /// </summary>
-    public static Uri? ao(string? text)
+    public static Uri? ToAddress(string? text)
     {
         if (string.IsNullOrWhiteSpace(text) || text.Trim().Any(char.IsWhiteSpace))
             return null;
@@ -22,7 +22,7 @@ internal static class b
     /// The window title's page part: the window's name up to its last " - " separator, or null
     /// when the window has no element or its name no separator.
     /// </summary>
-    public static string? ap(IntPtr hwnd)
+    public static string? GetPageTitle(IntPtr hwnd)
     {
         var name = AutomationElement.FromHandle(hwnd)?.Current.Name;
         var separator = name?.LastIndexOf(" - ", StringComparison.Ordinal) ?? -1;
