@@ -25,7 +25,7 @@ public class Brave89Automation(ILoggerFactory loggerFactory) : IAutomationDocume
 
     public bool TestRules(IntPtr windowHandle)
     {
-        _logger.LogDebug(StringResources.GetString(18769), Array.Empty<object>());
+        _logger.LogDebug(StringResources.GetString(18769));
         return _path.TestPath(windowHandle);
     }
 

@@ -27,7 +27,7 @@ public class Brave92Automation(ILoggerFactory loggerFactory) : IAutomationDocume
 
     public bool TestRules(IntPtr windowHandle)
     {
-        _logger.LogDebug(StringResources.GetString(18839), Array.Empty<object>());
+        _logger.LogDebug(StringResources.GetString(18839));
         return _path.TestPath(windowHandle);
     }
 

@@ -23,7 +23,7 @@ public class Brave92UrlRetreiver(ILoggerFactory loggerFactory) : IDocumentRetrei
             }
             catch (Exception exception)
             {
-                _logger.LogError(exception, StringResources.GetString(18766), Array.Empty<object>());
+                _logger.LogError(exception, StringResources.GetString(18766));
             }
         }
         return null;
