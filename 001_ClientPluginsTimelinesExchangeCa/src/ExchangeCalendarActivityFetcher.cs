@@ -24,14 +24,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private readonly ITimelineEntityFactory _timelineEntityFactory;
         private readonly Office365Credentials _credentials;
         private readonly Office365CalendarService _office365CalenderService;
-        private readonly IPE _iIpe;
+        private readonly IPE _passwordProtector;
         private readonly GlobalAppSettings _globalAppSettings;
 
-        public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)   {
+        public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE passwordProtector, GlobalAppSettings globalAppSettings)   {
             _timelineEntityFactory = timelineEntityFactory;
             _credentials = credentials;
             _office365CalenderService = office365CalenderService;
-            _iIpe = iIpe;
+            _passwordProtector = passwordProtector;
             _globalAppSettings = globalAppSettings;
         }
 
@@ -49,7 +49,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 foreach (var activity in ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline,
                     () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline),
                     date.AsStartDateTime(dayStartShift), date.AsEndDateTime(dayStartShift), _office365CalenderService,
-                    _iIpe.Decrypt, dayStartShift)) {
+                    _passwordProtector.Decrypt, dayStartShift)) {
                     yield return activity;
                 }
             }

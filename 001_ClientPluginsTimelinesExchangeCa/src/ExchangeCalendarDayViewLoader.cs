@@ -26,14 +26,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private readonly ITimelineEntityFactory _timelineEntityFactory;
         private readonly Office365Credentials _credentials;
         private readonly Office365CalendarService _office365CalenderService;
-        private readonly IPE _iIpe;
+        private readonly IPE _passwordProtector;
         private readonly GlobalAppSettings _globalAppSettings;
 
-        public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings) {
+        public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE passwordProtector, GlobalAppSettings globalAppSettings) {
             _timelineEntityFactory = timelineEntityFactory;
             _credentials = credentials;
             _office365CalenderService = office365CalenderService;
-            _iIpe = iIpe;
+            _passwordProtector = passwordProtector;
             _globalAppSettings = globalAppSettings;
         }
 
@@ -57,7 +57,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                                 _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
                             Activity[] loadedActivities = ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline,
                                 () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline),
-                                fromLocalTime, toLocalTime, _office365CalenderService, _iIpe.Decrypt, dayStartShift);
+                                fromLocalTime, toLocalTime, _office365CalenderService, _passwordProtector.Decrypt, dayStartShift);
 
                             // The callback fires once per timeline, each time with that timeline's
                             // activities alone; with no timelines it never fires.

@@ -71,8 +71,7 @@ public static class ExchangeCalendarImporter
             // A new group is created for each calendar. Its SourceId is the calendar name, so two
             // calendars with the same name share a SourceId.
             var group = (isDefaultCalendar ? getNewGroup().ToDefaultGroup() : getNewGroup().ToGroup(w.Calendar.Name, w.Calendar.Color));
-            var calendarItems = w.Items;
-            foreach (var i in calendarItems)
+            foreach (var i in w.Items)
             {
                 if (i.IsAllDay)
                 {
@@ -83,14 +82,14 @@ public static class ExchangeCalendarImporter
                         continue;
                 }
 
-                var officeTimeStart = CalendarItemService.GetTimes(i, timezone,
+                var itemTimes = CalendarItemService.GetTimes(i, timezone,
                     from.GetShiftedTime(dayStartShift), to.GetShiftedTime(dayStartShift));
 
                 if (i.IsAllDay == false)
                 {
                     // A null result means a timed item falls outside the shifted range, so it is
                     // skipped. All-day items do not depend on this result.
-                    if (officeTimeStart == null)
+                    if (itemTimes == null)
                     {
                         continue;
                     }
@@ -122,8 +121,8 @@ public static class ExchangeCalendarImporter
                 }
                 else
                 {
-                    a.StartTime = officeTimeStart.StartTime;
-                    a.EndTime = officeTimeStart.EndTime;
+                    a.StartTime = itemTimes.StartTime;
+                    a.EndTime = itemTimes.EndTime;
                 }
 
                 res.Add(a);
