@@ -49,8 +49,8 @@ public class GoogleCalendarActivityFetcher : IActivityFetcher
                          () =>  _timelineEntityFactory.Create<Group>(timeline),
                          () => _timelineEntityFactory.Create<Activity>(timeline),
                          ((GoogleCalendarTimeline) timeline).CalendarsToShow,
-                         WindowsDayStartShiftHelper.AsStartDateTime(date, (TimeSpan) dayStartShift),
-                         WindowsDayStartShiftHelper.AsEndDateTime(date, (TimeSpan) dayStartShift))
+                         WindowsDayStartShiftHelper.AsStartDateTime(date, dayStartShift),
+                         WindowsDayStartShiftHelper.AsEndDateTime(date, dayStartShift))
                      .OrderByDescending(a => a.EndTime))
                 yield return activity;
         }

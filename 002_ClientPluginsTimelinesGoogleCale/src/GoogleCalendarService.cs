@@ -44,15 +44,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
                 // timelineKey is the user key in the data store, so each timeline keeps its own
                 // token and later calls reuse it without a new sign-in.
-                var credentials = await GoogleWebAuthorizationBroker.AuthorizeAsync(
+                return await GoogleWebAuthorizationBroker.AuthorizeAsync(
                     secrets,
                     new[] { CalendarService.Scope.CalendarReadonly },
                     timelineKey,
                     cancellationToken,
                     _dataStore,
                     null).ConfigureAwait(false);
-
-                return credentials;
             }
             catch (ArgumentException)
             {

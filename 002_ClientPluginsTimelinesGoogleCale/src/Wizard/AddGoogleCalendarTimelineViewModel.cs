@@ -265,8 +265,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 		private async Task<bool> RetrieveCredentials(CancellationToken cancellationToken)
 		{
-			var credentials = await googleCalendarService.GetCredentialsAsync(timelineKey, cancellationToken);
-			googleUserCredential = credentials;
+			googleUserCredential = await googleCalendarService.GetCredentialsAsync(timelineKey, cancellationToken);
 			return googleUserCredential != null;
 		}
 
