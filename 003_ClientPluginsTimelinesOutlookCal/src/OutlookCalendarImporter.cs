@@ -342,7 +342,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         // The stored Name equals folderPath, for example "Mailbox/Calendar/Team".
                         folderList.Add(new OutlookCalendarFolder
                         {
-                            Name = string.IsNullOrEmpty(parentPath) ? folderName.ToString() : parentPath + @"/" + folderName,
+                            Name = folderPath,
                             Id = subFolder.GetType().InvokeMember("EntryID", System.Reflection.BindingFlags.GetProperty, null, subFolder, new object[] { }).ToString()
                         });
                     }

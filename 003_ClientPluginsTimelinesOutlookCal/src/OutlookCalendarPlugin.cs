@@ -98,10 +98,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         {
             get
             {
-                var groupTags = this.GetPropertyValueOrDefault<bool?>(OutlookCalendarPropertyNames.UseCategories);
-                if (groupTags.HasValue)
+                var useCategories = this.GetPropertyValueOrDefault<bool?>(OutlookCalendarPropertyNames.UseCategories);
+                if (useCategories.HasValue)
                 {
-                    return groupTags.Value;
+                    return useCategories.Value;
                 }
 
                 // When no value is stored, true is written back and returned, so categories

@@ -79,14 +79,12 @@ namespace Plugins.AutoDeskInventor
 
                 // For a path such as C:\parts\bracket.ipt the group is "bracket" and the name is
                 // the full path.
-                var documentInfo = new DocumentInfo()
+                return new DocumentInfo()
                 {
                     DocumentGroupName = System.IO.Path.GetFileNameWithoutExtension(fileName),
                     DocumentName = fileName,
                     DocumentType = "Inventor drawing"
                 };
-
-                return documentInfo;
             }
             finally
             {
