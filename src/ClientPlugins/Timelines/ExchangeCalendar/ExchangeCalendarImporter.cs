@@ -66,12 +66,12 @@ public static class ExchangeCalendarImporter
         // not know throws here.
         var timezone = TimeZoneInfo.FindSystemTimeZoneById(timeZone.TimeZone);
         var res = new List<Activity>();
-        foreach (var w in items)
+        foreach (var calendarWithItems in items)
         {
             // A new group is created for each calendar. Its SourceId is the calendar name, so two
             // calendars with the same name share a SourceId.
-            var group = (isDefaultCalendar ? getNewGroup().ToDefaultGroup() : getNewGroup().ToGroup(w.Calendar.Name, w.Calendar.Color));
-            foreach (var i in w.Items)
+            var group = (isDefaultCalendar ? getNewGroup().ToDefaultGroup() : getNewGroup().ToGroup(calendarWithItems.Calendar.Name, calendarWithItems.Calendar.Color));
+            foreach (var i in calendarWithItems.Items)
             {
                 if (i.IsAllDay)
                 {
@@ -132,25 +132,25 @@ public static class ExchangeCalendarImporter
         return res.ToArray();
     }
 
-    private static Group ToDefaultGroup(this Group p)
+    private static Group ToDefaultGroup(this Group group)
     {
-        p.DisplayName = "Default Calendar";
-        p.Color = ColorHelper.RgbValuesToColor(00, 250, 154);
+        group.DisplayName = "Default Calendar";
+        group.Color = ColorHelper.RgbValuesToColor(00, 250, 154);
         // The fixed SourceId keeps the default group's identity the same on every import.
-        p.SourceId = "Default Calendar"; // Because this is first level
-        p.DisplayKey = p.DisplayName;
+        group.SourceId = "Default Calendar"; // Because this is first level
+        group.DisplayKey = group.DisplayName;
         
-        return p;
+        return group;
     }
     
-    private static Group ToGroup(this Group p, string name, string color)
+    private static Group ToGroup(this Group group, string name, string color)
     {
-        p.DisplayName = name;
-        p.DisplayKey = p.DisplayName;
-        p.Color = color != null ? ColorHelper.ToRgb(color) : ColorHelper.RgbValuesToColor(00, 250, 154);
-        p.SourceId = name; // Because this is first level
+        group.DisplayName = name;
+        group.DisplayKey = group.DisplayName;
+        group.Color = color != null ? ColorHelper.ToRgb(color) : ColorHelper.RgbValuesToColor(00, 250, 154);
+        group.SourceId = name; // Because this is first level
         
-        return p;
+        return group;
     }
 
     /// <summary>
